@@ -112,10 +112,10 @@ public class GameEventsHandler : MonoBehaviour
             List<int> indexList = new List<int>();
             if (Count > BishopMatches)
             {
-                _pieceString.Replace(Bishop, Zombie);
+                _pieceString = _pieceString.Replace(Bishop, Zombie);
                 Count -= BishopMatches;
                 if (!gameHandler.TrinketInv.Contains("Holy_Light") && Count > PawnMatches) {
-                    _pieceString.Replace("K", Zombie);
+                    _pieceString = _pieceString.Replace("K", Zombie);
                 }
                 pieceArr = _pieceString.Select(c => c.ToString()).ToArray();
                 for (int i = 0; i < pieceArr.Length; i++) if (pieceArr[i] == Pawn) indexList.Add(i);
@@ -651,11 +651,11 @@ public class GameEventsHandler : MonoBehaviour
                         // two pawns worth 1 gives 12, then 24.
                         gameHandler.Coins *= 2;
                         gameHandler.updateCoinDisplay();
-                        // Both tile links are cleared before the second bishop moves, so moving it
-                        // does not disturb the tile the first bishop now stands on.
+                        // The first bishop's links to its tile are cleared before the second bishop
+                        // moves there, so neither move disturbs the tile that the other then takes.
                         VanticanoPiece.CurrentTile = null;
-                        PieceOccupied2.CurrentTile = null; 
-                        PieceOccupied2.MovePieceToTile(PieceBoardTile.name);
+                        VanticanoTile.PieceOccupied = null;
+                        PieceOccupied2.MovePieceToTile(VanticanoTile.name);
                         if (gameHandler.TrinketInv.Contains(TrinketID2))
                         {
                             StartCoroutine(Explode(VanticanoPiece.transform.position));

@@ -172,7 +172,8 @@ public class PlrControls : MonoBehaviour
         if (tile.PieceOccupied)
         {
             PieceInfo p = tile.PieceOccupied;
-            if (GameHandler.PlayWhite == p.isWhite)
+            // An own piece on a highlighted tile is a move's target (IlVanticano's swap), not a selection.
+            if (GameHandler.PlayWhite == p.isWhite && tile.LegalDisplay == null)
             {
                 // Pieces with no legal moves cannot be selected.
                 if (p.AvailibleMoves.Count > 0)
