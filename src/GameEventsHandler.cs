@@ -24,6 +24,14 @@ public class GameEventsHandler : MonoBehaviour
         GameHandler.GetSpecialMovesTrigger += GetSpecialMoves;
         GameHandler.PieceMovedTrigger += OnPieceMoves;
     }
+    private void OnDestroy()
+    {
+        GameHandler.RoundStartTrigger -= OnRoundStart;
+        GameHandler.BlackTurnTrigger -= OnBlackTurn;
+        GameHandler.WhiteTurnTrigger -= OnWhiteTurn;
+        GameHandler.GetSpecialMovesTrigger -= GetSpecialMoves;
+        GameHandler.PieceMovedTrigger -= OnPieceMoves;
+    }
     /// <summary>
     /// Board rewrites run in a fixed order and each step sees the previous result. Amazon must run
     /// before Ferz_Curse, or the white queen becomes F instead of A. From_Desert must run before
@@ -189,8 +197,9 @@ public class GameEventsHandler : MonoBehaviour
                     }
                 }
             } else if (!mode && !_pieceString.Contains("K")) {
-                string[] charList = _pieceString.Split(""); 
+                string[] charList = _pieceString.Select(c => c.ToString()).ToArray();
                 charList[charList.Length - 1 - 5] = "K";
+                fen = string.Join("", charList) + _tempStr;
             }
         }
         return fen;
@@ -626,9 +635,10 @@ public class GameEventsHandler : MonoBehaviour
                         else
                         {
                             // The plain variant clears the two squares to the right of the
-                            // starting tile, which hold the two pawns matched by the pattern.
-                            tilesDestroy.Add(VanticanoTile.MiddleRight);
-                            tilesDestroy.Add(VanticanoTile.MiddleRight.MiddleRight);
+                            // left-hand bishop's tile, which hold the two pawns matched by the pattern.
+                            TileInfo LeftTile = VanticanoTile.name[0] < PieceBoardTile.name[0] ? VanticanoTile : PieceBoardTile;
+                            tilesDestroy.Add(LeftTile.MiddleRight);
+                            tilesDestroy.Add(LeftTile.MiddleRight.MiddleRight);
                         }
                         foreach (TileInfo tile in tilesDestroy)
                         {

@@ -96,7 +96,7 @@ public class PieceInfo : MonoBehaviour
         {
             // CurrentTile is read here before it is reassigned below, so the log names the square
             // moved from.
-            Debug.Log(PieceName + " on " + CurrentTile.name + " takes " + tile2.PieceOccupied.PieceName + " on " + tile2.name);
+            Debug.Log(PieceName + " on " + CurrentTile?.name + " takes " + tile2.PieceOccupied.PieceName + " on " + tile2.name);
             Destroy(tile2.PieceOccupied.gameObject);
         }
 

@@ -201,8 +201,9 @@ public class PlrControls : MonoBehaviour
                     var MoveString = (PieceSelected.name + tile.name).ToLower();
                         if (PieceSelected.PieceOccupied.PieceName=="Pawn" || PieceSelected.PieceOccupied.PieceName=="Sergeant")
                         {
-                            // Only rank 8 triggers promotion, and always to a queen, e.g. "e7e8q".
-                            if (tile.name[1] == '8')
+                            // Only the last rank of the player's side (8 for white, 1 for black)
+                            // triggers promotion, and always to a queen, e.g. "e7e8q".
+                            if (tile.name[1] == (GameHandler.PlayWhite ? '8' : '1'))
                             {
                                 MoveString += 'q';
                             }
@@ -225,7 +226,7 @@ public class PlrControls : MonoBehaviour
                     var MoveString = (PieceSelected.name + tile.name).ToLower();
                     if (PieceSelected.PieceOccupied.PieceName == "Pawn" || PieceSelected.PieceOccupied.PieceName=="Sergeant")
                     {
-                        if (tile.name[1] == '8')
+                        if (tile.name[1] == (GameHandler.PlayWhite ? '8' : '1'))
                         {
                             MoveString += 'q';
                         }

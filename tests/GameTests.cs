@@ -30,6 +30,8 @@ public class GameTests
     public void RoundStartTrinketsRewriteTheStartPosition()
     {
         Assert.Equal("ECBAKBNR", Ranks(Play(new[] { "From_Desert", "The_Senate", "Amazon" }, "wait 0")[0])[7]);
+        // Holy_Light puts a king back into a placement that has none.
+        Assert.Contains('K', Ranks(Play(new[] { "--fen", "4k3/8/8/8/8/8/PPPPPPPP/RNBQ1BNR w - - 0 1", "Holy_Light" }, "wait 0")[0])[7]);
     }
 
     [Fact]
@@ -103,6 +105,10 @@ public class GameTests
     public void IlVanticanoSwapsTheBishopsOverTwoBlackPawns()
     {
         var screen = Play(new[] { "--fen", "4k3/8/8/8/8/2ZppB2/8/4K3 w - - 0 1", "IlVanticano" }, "click C3", "click F3")[1];
+        Assert.Equal("4", screen["coins"]);
+        Assert.Equal("2B2Z2", Ranks(screen)[5]);
+        // The right-hand bishop can start the swap too: the same two pawns are cleared.
+        screen = Play(new[] { "--fen", "4k3/8/8/8/8/2ZppB2/8/4K3 w - - 0 1", "IlVanticano" }, "click F3", "click C3")[1];
         Assert.Equal("4", screen["coins"]);
         Assert.Equal("2B2Z2", Ranks(screen)[5]);
     }
