@@ -837,8 +837,8 @@ public class GameEventsHandler : MonoBehaviour
                 GameObject selectionBox = Instantiate(BestMovePrefab);
                 GameObject selectionBox2 = Instantiate(BestMovePrefab);
                 // The 0.077 vertical offset lifts the boxes just above the tile surface.
-                selectionBox.transform.position = currentPosition.transform.position + gameHandler.Vector3New(0, 0.077f, 0);
-                selectionBox2.transform.position = newPosition.transform.position + gameHandler.Vector3New(0, 0.077f, 0);
+                selectionBox.transform.position = currentPosition.transform.position + new Vector3(0, 0.077f, 0);
+                selectionBox2.transform.position = newPosition.transform.position + new Vector3(0, 0.077f, 0);
                 BestMove.Add(selectionBox);
                 BestMove.Add(selectionBox2);
             }

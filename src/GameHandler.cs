@@ -205,11 +205,6 @@ public class GameHandler : MonoBehaviour
         CoinDisplay = Coins.ToString();
     }
 
-    public Vector3 Vector3New(float x, float y, float z)
-    {
-        return new Vector3(x, y, z);
-    }
-
     TileInfo Tile(string square)
     {
         return GameObject.Find("/Board/" + square.ToUpper()).GetComponent<TileInfo>();
