@@ -78,7 +78,7 @@ public class GameEventsHandler : MonoBehaviour
     }
     private void GetSpecialMoves()
     {
-        AddIlvaticanoSpecialMove();
+        AddIlVanticanoSpecialMove();
         AddWazirSpecialMove();
     }
     /// <summary>
@@ -103,7 +103,7 @@ public class GameEventsHandler : MonoBehaviour
             var PawnPattern = new Regex("P");
             const string Bishop = "B";
             const string Pawn = "P";
-            const string Zombie = "Z";
+            const string DragonBishop = "Z";
             bool ContainsDragonEgg(string trinket) => trinket == TrinketID;
             int Count = gameHandler.TrinketInv.FindAll(ContainsDragonEgg).Count;
             string[] _temparr = fen.Split(' ');
@@ -120,10 +120,10 @@ public class GameEventsHandler : MonoBehaviour
             List<int> indexList = new List<int>();
             if (Count > BishopMatches)
             {
-                _pieceString = _pieceString.Replace(Bishop, Zombie);
+                _pieceString = _pieceString.Replace(Bishop, DragonBishop);
                 Count -= BishopMatches;
                 if (!gameHandler.TrinketInv.Contains("Holy_Light") && Count > PawnMatches) {
-                    _pieceString = _pieceString.Replace("K", Zombie);
+                    _pieceString = _pieceString.Replace("K", DragonBishop);
                 }
                 pieceArr = _pieceString.Select(c => c.ToString()).ToArray();
                 for (int i = 0; i < pieceArr.Length; i++) if (pieceArr[i] == Pawn) indexList.Add(i);
@@ -141,7 +141,7 @@ public class GameEventsHandler : MonoBehaviour
                     // how far the seeded sequence has advanced; keep the two together whenever a
                     // draw is added or removed.
                     gameHandler.randomCount++;
-                    pieceArr[entry] = Zombie;
+                    pieceArr[entry] = DragonBishop;
                 }
             }
             var Return = $"{string.Join("", pieceArr)}{_tempStr}";
@@ -155,9 +155,8 @@ public class GameEventsHandler : MonoBehaviour
         string TrinketID = "Holy_Light";
         if (gameHandler.TrinketInv.Contains(TrinketID))
         {
-            const string Zombie = "Z";
-            const string Holy = "H";
-            var ZombiePattern = new Regex(Zombie);
+            const string DragonBishop = "Z";
+            const string Archbishop = "H";
             bool ContainsHolyLight(string trinket) => trinket == TrinketID;
             int Count = gameHandler.TrinketInv.FindAll(ContainsHolyLight).Count;
             string[] _temparr = fen.Split(' ');
@@ -165,7 +164,7 @@ public class GameEventsHandler : MonoBehaviour
             string _pieceString = _temparr[0];
             // Conversion rolls happen only on turn events (mode true) and only while a Z is still
             // in the placement string.
-            if (_pieceString.Contains(Zombie) & mode) {
+            if (_pieceString.Contains(DragonBishop) & mode) {
                 for (int i = 1; i <= Count; i++) //For number of Holy_Light Trinkets 
                 {
                     // Each Holy_Light trinket gets an independent 20% roll (1 to 100, success at
@@ -175,7 +174,6 @@ public class GameEventsHandler : MonoBehaviour
                     gameHandler.randomCount++;
                     if (rand <= 20)
                     {
-                        var NumOfZombieMatch = ZombiePattern.Matches(_pieceString).Count;
                         var foundPieces = GameObject.Find("/Pieces").GetComponentsInChildren<PieceInfo>();
                         List<PieceInfo> pieceList = new List<PieceInfo>();
                         // Only white DragonBishop pieces in the scene are candidates; the FEN
@@ -185,12 +183,12 @@ public class GameEventsHandler : MonoBehaviour
                         foundPieces = pieceList.ToArray();
                         int randIndex = gameHandler.r.Next(0, foundPieces.Length);
                         gameHandler.randomCount++;
-                        PieceInfo GoldPiece = foundPieces[randIndex];
-                        TileInfo CurrentTile = GoldPiece.CurrentTile;
+                        PieceInfo ChosenPiece = foundPieces[randIndex];
+                        TileInfo CurrentTile = ChosenPiece.CurrentTile;
                         // The H piece is spawned on the chosen piece's tile before the old object
                         // is destroyed, so the tile reference is taken first.
-                        gameHandler.addPiece(CurrentTile, Holy);
-                        Destroy(GoldPiece.gameObject);
+                        gameHandler.addPiece(CurrentTile, Archbishop);
+                        Destroy(ChosenPiece.gameObject);
                         // Returns null instead of a FEN after a conversion; callers receive null
                         // as the new FEN on that turn.
                         return null;
@@ -212,8 +210,8 @@ public class GameEventsHandler : MonoBehaviour
             const string Knight = "N";
             const string CamelKnight = "C";
             var KnightPattern = new Regex(Knight);
-            bool ContainsKnight(string trinket) => trinket == TrinketID;
-            int Count = gameHandler.TrinketInv.FindAll(ContainsKnight).Count;
+            bool ContainsFromDesert(string trinket) => trinket == TrinketID;
+            int Count = gameHandler.TrinketInv.FindAll(ContainsFromDesert).Count;
             Debug.Log(Count);
             string[] _temparr = fen.Split(' ');
             string _tempStr = " " + _temparr[1] + " " + _temparr[2] + " " + _temparr[3] + " " + _temparr[4] + " " + _temparr[5];
@@ -315,8 +313,8 @@ public class GameEventsHandler : MonoBehaviour
             const string Pawn = "P";
             const string SuperPawn = "S";
             var PawnPattern = new Regex(Pawn);
-            bool ContainsSuperPawn(string trinket) => trinket == TrinketID;
-            int Count = gameHandler.TrinketInv.FindAll(ContainsSuperPawn).Count;
+            bool ContainsSuperPawnian(string trinket) => trinket == TrinketID;
+            int Count = gameHandler.TrinketInv.FindAll(ContainsSuperPawnian).Count;
             string[] _temparr = fen.Split(' ');
             string _tempStr = " " + _temparr[1] + " " + _temparr[2] + " " + _temparr[3] + " " + _temparr[4] + " " + _temparr[5];
             string _pieceString = _temparr[0];
@@ -383,17 +381,17 @@ public class GameEventsHandler : MonoBehaviour
         if (gameHandler.TrinketInv.Contains(TrinketID))
         {
             const string Queen = "Q";
-            const string xQueen = "q";
+            const string BlackQueen = "q";
             bool ContainsFerzCurse(string trinket) => trinket == TrinketID;
             _ = gameHandler.TrinketInv.FindAll(ContainsFerzCurse).Count;
             string[] _temparr = fen.Split(' ');
             string _tempStr = " " + _temparr[1] + " " + _temparr[2] + " " + _temparr[3] + " " + _temparr[4] + " " + _temparr[5];
             string _pieceString = _temparr[0];
-            if (_pieceString.Contains(Queen) || _pieceString.Contains(xQueen))
+            if (_pieceString.Contains(Queen) || _pieceString.Contains(BlackQueen))
             {
                 var pieceArr = _pieceString.Select(c => c.ToString()).ToArray();
                 List<int> indexList = new List<int>();
-                for (int i = 0; i < pieceArr.Length; i++) if (pieceArr[i] == Queen || pieceArr[i] == xQueen) indexList.Add(i);
+                for (int i = 0; i < pieceArr.Length; i++) if (pieceArr[i] == Queen || pieceArr[i] == BlackQueen) indexList.Add(i);
                 foreach(int i in indexList) {
                     var pArr = pieceArr[i];
                     // Both colours are changed: uppercase Q becomes F and lowercase q becomes f.
@@ -464,11 +462,11 @@ public class GameEventsHandler : MonoBehaviour
             // Split index 6 is the seventh rank listed, which in FEN order is rank 2, the white
             // pawn start rank.
             var whitePawns = AllPieces.Split('/')[6];
-            var Letter = "ABCDEFGH";
-            var ABCDEFGH = "12345678";
-            // Num is "4" and GridNum is "2": the special move is a pawn on rank 2 reaching rank 4.
-            var Num = ABCDEFGH[3].ToString();
-            var GridNum = ABCDEFGH[1].ToString();
+            var Files = "ABCDEFGH";
+            var Ranks = "12345678";
+            // The special move is a pawn on StartRank "2" reaching TargetRank "4".
+            var TargetRank = Ranks[3].ToString();
+            var StartRank = Ranks[1].ToString();
             if (whitePawns.Contains(Pawn))
             {
                 int skipTile = 0;
@@ -486,16 +484,16 @@ public class GameEventsHandler : MonoBehaviour
                     }
                     else if (pawnStr == Pawn)
                     {
-                        var letterPos = Letter[skipTile].ToString();
-                        var ogPiece = letterPos+GridNum;
+                        var letterPos = Files[skipTile].ToString();
+                        var ogPiece = letterPos+StartRank;
                         TileInfo OriginalPieceTile = GameObject.Find($"/Board/{ogPiece}").GetComponent<TileInfo>();
                         if (OriginalPieceTile != null && OriginalPieceTile.PieceOccupied != null)
                         {
                             PieceInfo ogPieceInfo = OriginalPieceTile.PieceOccupied;
                             // Key format is the start square, then the file again with the target
                             // rank, for example "d2d4", all lower case.
-                            var ogPieceName = $"{ogPiece.ToLower()}{letterPos.ToLower()}{Num}";
-                            var destination = GameObject.Find($"/Board/{letterPos}{Num}");
+                            var ogPieceName = $"{ogPiece.ToLower()}{letterPos.ToLower()}{TargetRank}";
+                            var destination = GameObject.Find($"/Board/{letterPos}{TargetRank}");
                             TileInfo DestinationTile = destination.GetComponent<TileInfo>();
                             specialMoveList.Add(new KeyValuePair<string, string>(ogPieceName, "Wazir_Upgrade"));
                             // The tile is added once only so repeated calls in a turn do not stack
@@ -531,14 +529,14 @@ public class GameEventsHandler : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
         gameHandler.addPiece(Tile, "W");
     }
-    private void AddIlvaticanoSpecialMove()
+    private void AddIlVanticanoSpecialMove()
     {
         string TrinketID1 = "IlVanticano";
         string TrinketID2 = "IlVanticanoBOOM";
         if (gameHandler.TrinketInv.Contains(TrinketID1))
         {
-            var Range = "ABCDEFGH";
-            var ABCDEFGH = "12345678";
+            var Files = "ABCDEFGH";
+            var Ranks = "12345678";
             string _tempString = gameHandler.FEN.Split(' ')[0];
             // Matches a bishop-type letter, two black pawns, and another bishop-type letter with
             // no gap between them in one rank.
@@ -551,46 +549,42 @@ public class GameEventsHandler : MonoBehaviour
                 {
                     var row = tempArr[i];
                     // FEN lists rank 8 first, so row i is rank 8 - i.
-                    var RC = ABCDEFGH[7 - i].ToString();
+                    var Rank = Ranks[7 - i].ToString();
                     var skip = 0;
                     for (int j = 0; j < row.Length; j++, skip++) {
                         var DigitPattern = @"\d";
-                        var BlackPiecePattern = @"(B|Z|H)";
+                        var BishopPattern = @"(B|Z|H)";
                         Regex DigitRegex = new Regex(DigitPattern);
-                        Regex BlackPieceRegex = new Regex(BlackPiecePattern);
+                        Regex BishopRegex = new Regex(BishopPattern);
                         var pieceStr = row[j].ToString();
                         if (DigitRegex.IsMatch(pieceStr))
                         {
                             int Digit = int.Parse(pieceStr);
                             skip += (Digit - 1);
                         }
-                        else if (BlackPieceRegex.IsMatch(pieceStr))
+                        else if (BishopRegex.IsMatch(pieceStr))
                         {
                             // A start file beyond E leaves no room for the three squares to the
-                            // right, so Range[skip + 3] would run off the board.
+                            // right, so Files[skip + 3] would run off the board.
                             if (skip > 4) continue;
-                            var Col = Range[skip].ToString();
-                            var GridNum = $"{Col}{RC}";
+                            var Col = Files[skip].ToString();
+                            var Square = $"{Col}{Rank}";
                             if ((j + 3) < row.Length)
                             {
-                                var nextPieceStr = row[j + 1];
-                                var pawn = row[j + 2];
-                                var nextnextPieceStr = BlackPieceRegex.IsMatch(row[j + 3].ToString());
-                                bool p;
+                                var firstPawn = row[j + 1];
+                                var secondPawn = row[j + 2];
+                                var bishopFollows = BishopRegex.IsMatch(row[j + 3].ToString());
                                 // The check uses string positions j+1 to j+3, so it only holds
                                 // when the four squares are contiguous with no digit between them.
-                                if ((p = nextPieceStr == 'p') && (pawn == 'p') && nextnextPieceStr)
+                                if (firstPawn == 'p' && secondPawn == 'p' && bishopFollows)
                                 {
-                                    var specificPiece = gameHandler.TrinketInv.Contains(TrinketID2) ? TrinketID2 : TrinketID1;
-                                    var specificMove = GridNum.ToLower();
-                                    var IlVanticano1 = $"{Col.ToLower()}{RC}";
-                                    var IlVanticano2 = $"{Range[skip + 3]}{RC}".ToLower();
-                                    var Dest = IlVanticano2;
-                                    var Origin = IlVanticano1;
-                                    var pieces = GameObject.Find($"/Board/{GridNum}");
-                                    var pieces2 = GameObject.Find($"/Board/{IlVanticano2.ToUpper()}");
-                                    TileInfo PieceBoardTile = pieces.GetComponent<TileInfo>();
-                                    TileInfo PieceBoardTile2 = pieces2.GetComponent<TileInfo>();
+                                    var specificTrinket = gameHandler.TrinketInv.Contains(TrinketID2) ? TrinketID2 : TrinketID1;
+                                    var Origin = Square.ToLower();
+                                    var Dest = $"{Files[skip + 3]}{Rank}".ToLower();
+                                    var tileObject = GameObject.Find($"/Board/{Square}");
+                                    var tileObject2 = GameObject.Find($"/Board/{Dest.ToUpper()}");
+                                    TileInfo PieceBoardTile = tileObject.GetComponent<TileInfo>();
+                                    TileInfo PieceBoardTile2 = tileObject2.GetComponent<TileInfo>();
                                     PieceInfo VanticanoPiece = PieceBoardTile.PieceOccupied;
                                     PieceInfo PieceOccupied2 = PieceBoardTile2.PieceOccupied;
                                     // Both bishops get the other's tile as a move, and both
@@ -598,8 +592,8 @@ public class GameEventsHandler : MonoBehaviour
                                     // swap.
                                     VanticanoPiece.AvailibleMoves.Add(PieceBoardTile2);
                                     PieceOccupied2.AvailibleMoves.Add(PieceBoardTile);
-                                    specialMoveList.Add(new KeyValuePair<string, string>($"{specificMove.ToLower()}{Dest}", specificPiece));
-                                    specialMoveList.Add(new KeyValuePair<string, string>($"{IlVanticano2}{Origin}", specificPiece));
+                                    specialMoveList.Add(new KeyValuePair<string, string>($"{Origin}{Dest}", specificTrinket));
+                                    specialMoveList.Add(new KeyValuePair<string, string>($"{Dest}{Origin}", specificTrinket));
                                 }
                             }
                         }
