@@ -132,11 +132,10 @@ public class GameEventsHandler : MonoBehaviour
             {
                 for (int i=0; i < pieceArr.Length; i++) if (pieceArr[i] == Bishop) indexList.Add(i);
                 for (int i = 1; i <= Count; i++) { //For number of Dragon_Egg Trinkets
-                    var msIndexCount = indexList.ToArray().Length;
                     // Draws with replacement from the bishop indices, so two Dragon_Egg trinkets
                     // can land on the same bishop and convert only one. An empty index list makes
                     // Next(0, 0) return 0 and the indexing throw.
-                    var entry = indexList.ToArray()[gameHandler.r.Next(0, msIndexCount)];
+                    var entry = indexList[gameHandler.r.Next(0, indexList.Count)];
                     // Every draw from the shared generator bumps randomCount, so the count tracks
                     // how far the seeded sequence has advanced; keep the two together whenever a
                     // draw is added or removed.
@@ -144,8 +143,7 @@ public class GameEventsHandler : MonoBehaviour
                     pieceArr[entry] = DragonBishop;
                 }
             }
-            var Return = $"{string.Join("", pieceArr)}{_tempStr}";
-            fen = Return;
+            fen = $"{string.Join("", pieceArr)}{_tempStr}";
             return fen;
         }
         return fen;
@@ -228,11 +226,10 @@ public class GameEventsHandler : MonoBehaviour
                 for (int i = 1; i <= Count; i++) { //For number of From_Desert Trinkets
                     // Conversion picks knights in placement-string order, not at random, so no
                     // random draw is counted here.
-                    var entry = indexList.ToArray()[i-1];
+                    var entry = indexList[i-1];
                     pieceArr[entry] = CamelKnight;
                 }
-                var Return = $"{string.Join("", pieceArr)}{_tempStr}";
-                fen = Return;
+                fen = $"{string.Join("", pieceArr)}{_tempStr}";
                 return fen;
             }
         }
@@ -246,8 +243,6 @@ public class GameEventsHandler : MonoBehaviour
             const string Knight = "N";
             const string CamelKnight = "C";
             const string VanquishedKnight = "V";
-            bool ContainsDoubleTrouble(string trinket) => trinket == TrinketID;
-            _ = gameHandler.TrinketInv.FindAll(ContainsDoubleTrouble).Count;
             string[] _temparr = fen.Split(' ');
             string _tempStr = " " + _temparr[1] + " " + _temparr[2] + " " + _temparr[3] + " " + _temparr[4] + " " + _temparr[5];
             string _pieceString = _temparr[0];
@@ -294,12 +289,11 @@ public class GameEventsHandler : MonoBehaviour
                     // Random picks may repeat, so the number of distinct promoted pawns can be
                     // less than Count; the matches counted before the loop still include an
                     // already-promoted square.
-                    var entry = indexList.ToArray()[gameHandler.r.Next(0, indexList.Count)];
+                    var entry = indexList[gameHandler.r.Next(0, indexList.Count)];
                     gameHandler.randomCount++;
                     pieceArr[entry] = PromotedPawn;
                 }
-                var Return = $"{string.Join("", pieceArr)}{_tempStr}";
-                fen = Return;
+                fen = $"{string.Join("", pieceArr)}{_tempStr}";
                 return fen;
             }
         }
@@ -329,12 +323,11 @@ public class GameEventsHandler : MonoBehaviour
                 for (int i = 0; i < pieceArr.Length; i++) if (pieceArr[i] == Pawn) indexList.Add(i);
                 for (int i = 1; i <= Count; i++) //For number of Super_Pawnian Trinkets
                 {
-                    var entry = indexList.ToArray()[gameHandler.r.Next(0, indexList.Count)];
+                    var entry = indexList[gameHandler.r.Next(0, indexList.Count)];
                     gameHandler.randomCount++;
                     pieceArr[entry] = SuperPawn;
                 }
-                var Return = $"{string.Join("", pieceArr)}{_tempStr}";
-                fen = Return;
+                fen = $"{string.Join("", pieceArr)}{_tempStr}";
                 return fen;
             }
         }
@@ -364,12 +357,11 @@ public class GameEventsHandler : MonoBehaviour
                 {
                     // Always the first Q in placement order, so extra trinkets rewrite the same
                     // square; randomCount is still incremented each pass without a draw.
-                    var entry = indexList.ToArray()[0];
+                    var entry = indexList[0];
                     gameHandler.randomCount++;
                     pieceArr[entry] = Amazon;
                 }
-                var Return = $"{string.Join("", pieceArr)}{_tempStr}";
-                fen = Return;
+                fen = $"{string.Join("", pieceArr)}{_tempStr}";
                 return fen;
             }
         }
@@ -382,8 +374,6 @@ public class GameEventsHandler : MonoBehaviour
         {
             const string Queen = "Q";
             const string BlackQueen = "q";
-            bool ContainsFerzCurse(string trinket) => trinket == TrinketID;
-            _ = gameHandler.TrinketInv.FindAll(ContainsFerzCurse).Count;
             string[] _temparr = fen.Split(' ');
             string _tempStr = " " + _temparr[1] + " " + _temparr[2] + " " + _temparr[3] + " " + _temparr[4] + " " + _temparr[5];
             string _pieceString = _temparr[0];
@@ -393,12 +383,10 @@ public class GameEventsHandler : MonoBehaviour
                 List<int> indexList = new List<int>();
                 for (int i = 0; i < pieceArr.Length; i++) if (pieceArr[i] == Queen || pieceArr[i] == BlackQueen) indexList.Add(i);
                 foreach(int i in indexList) {
-                    var pArr = pieceArr[i];
                     // Both colours are changed: uppercase Q becomes F and lowercase q becomes f.
                     pieceArr[i] = (pieceArr[i] == pieceArr[i].ToUpper()) ? "F" : "f";
                 };
-                var Return = $"{string.Join("", pieceArr)}{_tempStr}";
-                fen = Return;
+                fen = $"{string.Join("", pieceArr)}{_tempStr}";
                 return fen;
             }
         }
@@ -427,12 +415,11 @@ public class GameEventsHandler : MonoBehaviour
                 for (int i = 1; i <= Count; i++) //For number of The_Senate Trinkets
                 {
                     // Rooks are converted in placement-string order, the first Count rooks.
-                    var entry = indexList.ToArray()[i-1];
+                    var entry = indexList[i-1];
                     pieceArr[entry] = Elephant;
                 }
                 Debug.Log(_tempStr);
-                var Return = $"{string.Join("", pieceArr)}{_tempStr}";
-                fen = Return;
+                fen = $"{string.Join("", pieceArr)}{_tempStr}";
                 return fen;
             }
         }
