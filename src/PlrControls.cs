@@ -23,7 +23,7 @@ public class PlrControls : MonoBehaviour
     private StarterAssetsInputs _input;
     private PlayerInput _playerInput;
     private const float _threshold = 0.01f;
-    bool test = false;
+    bool rotatingCamera = false;
     Vector2 cursorPos;
     private bool IsCurrentDeviceMouse
     {
@@ -56,18 +56,18 @@ public class PlrControls : MonoBehaviour
         if (Input.GetMouseButtonDown(1) && !LockCameraPosition)
         {
             
-            Cursor.lockState = UnityEngine.CursorLockMode.Locked;
-            test = true;
+            Cursor.lockState = CursorLockMode.Locked;
+            rotatingCamera = true;
                 
         }
         else if (Input.GetMouseButtonUp(1))
         {
             
-            Cursor.lockState = UnityEngine.CursorLockMode.None;
-            test = false;
+            Cursor.lockState = CursorLockMode.None;
+            rotatingCamera = false;
         }
 
-        if (test && !LockCameraPosition)
+        if (rotatingCamera && !LockCameraPosition)
         {
             CameraRotation();
         }
