@@ -26,8 +26,6 @@ public class PieceInfo : MonoBehaviour
     public int value;
     private Dictionary<string, AudioClip> clips = new Dictionary<string, AudioClip>();
 
-    PieceInfo Self;
-
     void Start()
     {
         // Keys here are what PlaySFX accepts; an unknown key leaves the clip null.
@@ -40,7 +38,6 @@ public class PieceInfo : MonoBehaviour
         SFX = GetComponent<AudioSource>();
 
         // Init must follow the clip setup so a snapped piece can already play sounds.
-        Self = this;
         if (doAutoAssign)
         Init();
 
@@ -55,7 +52,7 @@ public class PieceInfo : MonoBehaviour
         }
 
         if (CurrentTile != null)
-            CurrentTile.PieceOccupied = Self;
+            CurrentTile.PieceOccupied = this;
     }
 
     public void PlaySFX(string option)
@@ -76,7 +73,7 @@ public class PieceInfo : MonoBehaviour
         if (Physics.Raycast(origin, Vector3.down, out hit, Mathf.Infinity))
         {
             CurrentTile = hit.collider.GetComponent<TileInfo>();
-            hit.collider.GetComponent<TileInfo>().PieceOccupied = Self;
+            hit.collider.GetComponent<TileInfo>().PieceOccupied = this;
             // The 0.075 lift is shared with MovePieceToTile so snapped and moved pieces rest at
             // the same height.
             transform.position = (CurrentTile).transform.position + new Vector3(0,0.075f,0); // Snap piece to middle of tiles
@@ -100,7 +97,7 @@ public class PieceInfo : MonoBehaviour
             Destroy(tile2.PieceOccupied.gameObject);
         }
 
-        tile2.PieceOccupied = Self;
+        tile2.PieceOccupied = this;
 
         CurrentTile = tile2;
 
